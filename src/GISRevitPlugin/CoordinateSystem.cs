@@ -66,7 +66,7 @@ namespace GISRevitPlugin
             double falseNorthing = ExtraerNumero(prjContent, "PARAMETER\\[\"False_Northing\",([0-9.]+)");
             double centralMeridian = ExtraerNumero(prjContent, "PARAMETER\\[\"Central_Meridian\",([-0-9.]+)");
             double scaleFactor = ExtraerNumero(prjContent, "PARAMETER\\[\"Scale_Factor\",([0-9.]+)");
-            double latitudeOfOrigin = ExtraerNumero(prjContent, "PARAMETER\\[\"Latitude_Of_Origin\",([0-9.]+)");
+            double latitudeOfOrigin = ExtraerNumero(prjContent, "PARAMETER\\[\"Latitude_Of_Origin\",([-0-9.]+)");
             
             // Retornar los valores en una clase
             return new SistemaCoordenadasPRJ(sistemaCoordenadas, datum, elipsoide, semiejeMayor, inversoAchatamiento,
