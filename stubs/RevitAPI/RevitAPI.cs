@@ -41,7 +41,6 @@ namespace Autodesk.Revit.DB
 		internal Document(ApplicationServices.Application application, bool esFamilia, string unidadLongitud)
 		{
 			Application = application;
-			IsFamilyDocument = esFamilia;
 			Create = new Creation.Document(this);
 			FamilyCreate = esFamilia ? new Creation.FamilyItemFactory(this) : null;
 			unidades.SetFormatOptions(SpecTypeId.Length, new FormatOptions(new ForgeTypeId("autodesk.unit.unit:" + unidadLongitud + "-1.0.1")));
@@ -54,7 +53,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public ApplicationServices.Application Application { get; }
-		public bool IsFamilyDocument { get; }
 		public Creation.Document Create { get; }
 		public Creation.FamilyItemFactory FamilyCreate { get; }
 		public SiteLocation SiteLocation { get; }
