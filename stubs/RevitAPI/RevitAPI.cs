@@ -102,14 +102,26 @@ namespace Autodesk.Revit.DB
 			return true;
 		}
 
-		// Guarda en el archivo el tipo de cada elemento del documento
-		public void SaveAs(string filepath) => File.WriteAllLines(filepath, elementos.Select(e => e.GetType().Name));
+		public void SaveAs(string filepath) => SaveAs(filepath, new SaveAsOptions());
+
+		// Guarda en el archivo el tipo de cada elemento del documento; como Revit, no sobrescribe si no se pide
+		public void SaveAs(string filepath, SaveAsOptions options)
+		{
+			if (File.Exists(filepath) && !options.OverwriteExistingFile)
+				throw new Exceptions.ArgumentException("El archivo ya existe: " + filepath);
+			File.WriteAllLines(filepath, elementos.Select(e => e.GetType().Name));
+		}
 
 		public bool Close(bool saveModified)
 		{
 			elementos.Clear();
 			return true;
 		}
+	}
+
+	public class SaveAsOptions
+	{
+		public bool OverwriteExistingFile { get; set; }
 	}
 
 	public class ElementId
