@@ -48,16 +48,19 @@ namespace GISRevitPlugin
 
 			//-----------------------Iniciar ventana de progreso
 			ProgressWindow progressWindow = null;
+			ManualResetEvent ventanaCreada = new ManualResetEvent(false);
 			Thread progressThread = new Thread(() =>
 			{
 				progressWindow = new ProgressWindow();
 				progressWindow.Show();
+				ventanaCreada.Set();
 				System.Windows.Threading.Dispatcher.Run(); // Inicia el ciclo de eventos de WPF
 			});
 
 			progressThread.SetApartmentState(ApartmentState.STA);
 			progressThread.IsBackground = true;
 			progressThread.Start();
+			ventanaCreada.WaitOne(); // Esperar a que exista la ventana, para poder cerrarla al terminar
 			bool isCancelled = false;
 			//-------------------------Inicio
 
@@ -140,9 +143,12 @@ namespace GISRevitPlugin
                 logger.Log("Error al leer el shapefile: " + ex.Message);
                 return Result.Failed;
             }
-			// ✅ Asegurar que la ventana se cierre
-			progressWindow?.Dispatcher.InvokeShutdown();
-			progressThread.Join(); // ✅ Esperar a que termine el hilo antes de continuar
+			finally
+			{
+				// ✅ Asegurar que la ventana se cierre
+				progressWindow?.Dispatcher.InvokeShutdown();
+				progressThread.Join(); // ✅ Esperar a que termine el hilo antes de continuar
+			}
 			// 🔹 Restaurar el cursor después de finalizar la importación
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
