@@ -51,6 +51,7 @@ namespace GISRevitPlugin
             else
             {
                 logger.Log("Error leyendo el archivo PRJ", 3);
+                return Result.Failed;
             }
 
             // 🔹 Obtener el documento de Revit
@@ -59,11 +60,14 @@ namespace GISRevitPlugin
             // 🔹 Aplicar Ubicación Geográfica en Revit
            ConfigurarUbicacionRevit(doc, sistemaPRJ.CentralMeridian, sistemaPRJ.LatitudeOfOrigin);
 
+            // 🔹 Revit guarda las distancias en pies: False_Easting y False_Northing vienen en metros salvo en un PRJ en pies
+            double aPies = sistemaPRJ.UnidadProyectada.ToLower().StartsWith("foot") ? 1 : 1 / 0.3048;
+
             // 🔹 Aplicar Punto Base del Proyecto
-            ConfigurarPuntoBaseRevit(doc, sistemaPRJ.FalseEasting, sistemaPRJ.FalseNorthing);
+            ConfigurarPuntoBaseRevit(doc, sistemaPRJ.FalseEasting * aPies, sistemaPRJ.FalseNorthing * aPies);
 
             // 🔹 Aplicar Coordenadas Compartidas
-            ConfigurarCoordenadasCompartidas(doc, sistemaPRJ.CentralMeridian, sistemaPRJ.LatitudeOfOrigin);
+            ConfigurarCoordenadasCompartidas(doc, sistemaPRJ.FalseEasting * aPies, sistemaPRJ.FalseNorthing * aPies);
 
             // 🔹 Ajustar las unidades de Revit
             AjustarUnidadesRevit(doc, sistemaPRJ.UnidadProyectada);
@@ -134,7 +138,7 @@ namespace GISRevitPlugin
             }
         }
 
-        private void ConfigurarCoordenadasCompartidas(Document doc, double centralMeridian, double latitudeOrigin)
+        private void ConfigurarCoordenadasCompartidas(Document doc, double falseEasting, double falseNorthing)
         {
             using (Transaction tx = new Transaction(doc, "Configurar Coordenadas Compartidas"))
             {
@@ -148,15 +152,15 @@ namespace GISRevitPlugin
                 {
                     // 📌 Aplicar los valores del proyecto PRJ a las coordenadas compartidas
                     ProjectPosition newPosition = new ProjectPosition(
-                        centralMeridian, // Easting
-                        latitudeOrigin, // Northing
+                        falseEasting, // Easting
+                        falseNorthing, // Northing
                         projectPosition.Elevation, // Mantener elevación
                         projectPosition.Angle // Mantener ángulo
                     );
 
                     doc.ActiveProjectLocation.SetProjectPosition(XYZ.Zero, newPosition);
 
-                    logger.Log($"📌 Coordenadas Compartidas configuradas en X: {centralMeridian}, Y: {latitudeOrigin}", 0);
+                    logger.Log($"📌 Coordenadas Compartidas configuradas en X: {falseEasting}, Y: {falseNorthing}", 0);
                 }
                 else
                 {

@@ -62,8 +62,8 @@ namespace GISRevitPlugin
             double semiejeMayor = ExtraerNumero(prjContent, "SPHEROID\\[\".*?\",([0-9.]+)");
             double inversoAchatamiento = ExtraerNumero(prjContent, "SPHEROID\\[\".*?\",[0-9.]+,([0-9.]+)");
             string proyeccion = ExtraerTexto(prjContent, "PROJECTION\\[\"(.*?)\"");
-            double falseEasting = ExtraerNumero(prjContent, "PARAMETER\\[\"False_Easting\",([0-9.]+)");
-            double falseNorthing = ExtraerNumero(prjContent, "PARAMETER\\[\"False_Northing\",([0-9.]+)");
+            double falseEasting = ExtraerNumero(prjContent, "PARAMETER\\[\"False_Easting\",([-0-9.]+)");
+            double falseNorthing = ExtraerNumero(prjContent, "PARAMETER\\[\"False_Northing\",([-0-9.]+)");
             double centralMeridian = ExtraerNumero(prjContent, "PARAMETER\\[\"Central_Meridian\",([-0-9.]+)");
             double scaleFactor = ExtraerNumero(prjContent, "PARAMETER\\[\"Scale_Factor\",([0-9.]+)");
             double latitudeOfOrigin = ExtraerNumero(prjContent, "PARAMETER\\[\"Latitude_Of_Origin\",([-0-9.]+)");

@@ -26,9 +26,10 @@ namespace GISRevitPlugin.Tests
 			Assert.Equal(Result.Succeeded, resultado);
 			Assert.Equal(0, doc.SiteLocation.Latitude, 9);
 			Assert.Equal(-3 * Math.PI / 180, doc.SiteLocation.Longitude, 9);
-			Assert.Equal(new[] { 500000.0, 0 }, PuntoBase(doc));
+			// False_Easting en metros, guardado en pies
+			Assert.Equal(new[] { 1640419.948, 0 }, PuntoBase(doc).Select(v => Math.Round(v, 3)));
 			ProjectPosition posicion = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
-			Assert.Equal(new[] { -3, 0, 12.5, 0.3 }, new[] { posicion.EastWest, posicion.NorthSouth, posicion.Elevation, posicion.Angle });
+			Assert.Equal(new[] { 1640419.948, 0, 12.5, 0.3 }, new[] { Math.Round(posicion.EastWest, 3), posicion.NorthSouth, posicion.Elevation, posicion.Angle });
 			Assert.Equal(UnitTypeId.Meters.TypeId, UnidadLongitud(doc));
 			Assert.Contains("Sistema de Coordenadas: ETRS_1989_UTM_Zone_30N\nDatum: D_ETRS_1989\nUnidad Geográfica: Degree\nUnidad Proyectada: Meter\nProyección: Transverse_Mercator", log.Replace("\r", ""));
 			Assert.Contains("Sistema de coordenadas configurado correctamente en Revit.", log);
@@ -45,16 +46,18 @@ namespace GISRevitPlugin.Tests
 		}
 
 		[Fact]
-		public void PrjEnPiesConLatitudSur_PoneUnidadEnPiesYLatitudNegativa()
+		public void PrjEnPiesConLatitudSurYFalseNorthingNegativo_PoneUnidadEnPiesYValoresNegativos()
 		{
-			string prj = Etrs89Utm30N.Replace("\"Latitude_Of_Origin\",0.0", "\"Latitude_Of_Origin\",-33.5").Replace("UNIT[\"Meter\",1.0]", "UNIT[\"Foot\",0.3048]");
+			string prj = Etrs89Utm30N.Replace("\"False_Northing\",0.0", "\"False_Northing\",-100000.0").Replace("\"Latitude_Of_Origin\",0.0", "\"Latitude_Of_Origin\",-33.5").Replace("UNIT[\"Meter\",1.0]", "UNIT[\"Foot\",0.3048]");
 
 			var (resultado, doc, _) = Ejecutar(prj);
 
 			Assert.Equal(Result.Succeeded, resultado);
 			Assert.Equal(UnitTypeId.Feet.TypeId, UnidadLongitud(doc));
 			Assert.Equal(-33.5 * Math.PI / 180, doc.SiteLocation.Latitude, 9);
-			Assert.Equal(-33.5, doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero).NorthSouth);
+			Assert.Equal(new[] { 500000.0, -100000 }, PuntoBase(doc));
+			ProjectPosition posicion = doc.ActiveProjectLocation.GetProjectPosition(XYZ.Zero);
+			Assert.Equal(new[] { 500000.0, -100000 }, new[] { posicion.EastWest, posicion.NorthSouth });
 		}
 
 		[Fact]
