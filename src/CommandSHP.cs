@@ -136,6 +136,24 @@ namespace GISRevitPlugin
 						logger.Log("Crear Poligono");
 						CrearPoligonoEnRevit(commandData, polygon, sketchPlane);
 					}
+					else if (geometry is MultiPoint multiPoint)
+					{
+						logger.Log("Crear Puntos");
+						foreach (NetTopologySuite.Geometries.Point parte in multiPoint.Geometries)
+							CrearPuntoEnRevit(commandData, parte);
+					}
+					else if (geometry is MultiLineString multiLine)
+					{
+						logger.Log("Crear Lineas");
+						foreach (LineString parte in multiLine.Geometries)
+							CrearLíneaEnRevit(commandData, parte, sketchPlane, false);
+					}
+					else if (geometry is MultiPolygon multiPolygon)
+					{
+						logger.Log("Crear Poligonos");
+						foreach (Polygon parte in multiPolygon.Geometries)
+							CrearPoligonoEnRevit(commandData, parte, sketchPlane);
+					}
 				}
 			}
 			catch(Exception ex)
