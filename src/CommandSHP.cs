@@ -190,7 +190,8 @@ namespace GISRevitPlugin
 			y-=4210000;
 			logger.Log($"Redondea Punto:{punto.X}/{punto.Y}/{punto.Z} --> {x}/{y}/{z}");
 
-			return new XYZ(x, y, z);
+			// Las coordenadas del shapefile están en metros y Revit trabaja en pies
+			return new XYZ(x / 0.3048, y / 0.3048, z / 0.3048);
         }
 
 		// Función para crear un SketchPlane si no existe
