@@ -305,9 +305,9 @@ namespace GISRevitPlugin
 				}
 			}
 
-			// 🔹 Guardar la familia temporalmente en disco
+			// 🔹 Guardar la familia temporalmente en disco (sobrescribe la de una importación anterior)
 			string tempFamilyPath = Path.Combine(Path.GetTempPath(), "PuntoGenerico.rfa");
-			familyDoc.SaveAs(tempFamilyPath);
+			familyDoc.SaveAs(tempFamilyPath, new SaveAsOptions { OverwriteExistingFile = true });
 			familyDoc.Close(false);
 			logger.Log($"📁 Familia guardada en {tempFamilyPath}");
 
