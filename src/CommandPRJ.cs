@@ -114,7 +114,7 @@ namespace GISRevitPlugin
 
                 foreach (BasePoint bp in collector)
                 {
-                    if (bp.get_Parameter(BuiltInParameter.BASEPOINT_WEATHER_STATION_PARAM) != null)
+                    if (bp.get_Parameter(BuiltInParameter.BASEPOINT_ANGLETON_PARAM) != null)
                     {
                         projectBasePoint = bp;
                         break;

@@ -381,7 +381,7 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public enum BuiltInParameter { BASEPOINT_EASTWEST_PARAM, BASEPOINT_NORTHSOUTH_PARAM, BASEPOINT_WEATHER_STATION_PARAM }
+	public enum BuiltInParameter { BASEPOINT_EASTWEST_PARAM, BASEPOINT_NORTHSOUTH_PARAM, BASEPOINT_ANGLETON_PARAM }
 
 	public class BasePoint : Element
 	{
