@@ -116,7 +116,7 @@ namespace GISRevitPlugin
 						return Result.Failed;
 					}
 
-					// 3Crear Sketch Plane antes de dibujar la línea
+					// Crear Sketch Plane antes de dibujar la línea
 					SketchPlane sketchPlane = view.SketchPlane ?? CrearSketchPlane(doc, view);
 					logger.Log($"SketchPlane creado - ID: {sketchPlane.Id}, Nombre: {sketchPlane.Name ?? "N/A"}, " +
 							   $"Normal: ({sketchPlane.GetPlane().Normal.X}, {sketchPlane.GetPlane().Normal.Y}, {sketchPlane.GetPlane().Normal.Z})");
@@ -226,7 +226,7 @@ namespace GISRevitPlugin
 			}
 		}
 
-		// 1️⃣ Función para proyectar un punto en un plano dado
+		// Función para proyectar un punto en un plano dado
 		private XYZ ProyectarPuntoEnPlano(XYZ punto, SketchPlane sketchPlane)
 		{
 			Plane plano = sketchPlane.GetPlane();
@@ -402,7 +402,7 @@ namespace GISRevitPlugin
 
 
 
-		// 4️⃣ Función para verificar si una curva está en el plano
+		// Función para verificar si una curva está en el plano
 		private bool EstaEnElPlano(Curve curve, SketchPlane sketchPlane)
 		{
 			Plane plano = sketchPlane.GetPlane();
