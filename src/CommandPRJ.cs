@@ -13,8 +13,6 @@ namespace GISRevitPlugin
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            UIApplication uiapp = commandData.Application;
-
             String prjFilePath;
 
 			//------Abre un explorador de archivos para seleccionar el archivo

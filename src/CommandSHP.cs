@@ -231,9 +231,7 @@ namespace GISRevitPlugin
 		{
 			Plane plano = sketchPlane.GetPlane();
 			double distancia = plano.Normal.DotProduct(punto - plano.Origin);
-			XYZ proyectado = punto - (distancia * plano.Normal);
-
-			return proyectado;
+			return punto - (distancia * plano.Normal);
 		}
 
 		
@@ -292,7 +290,7 @@ namespace GISRevitPlugin
 					curveArrayArray.Append(curveArray);
 
 					// 🔹 Extruir
-					Extrusion extrusion = familyDoc.FamilyCreate.NewExtrusion(true, curveArrayArray, sketchPlane, 0.2);
+					familyDoc.FamilyCreate.NewExtrusion(true, curveArrayArray, sketchPlane, 0.2);
 
 					tx.Commit();
 					logger.Log("✅ Geometría del punto creada en la familia.");
@@ -358,9 +356,6 @@ namespace GISRevitPlugin
 			XYZ puntoOriginal = new XYZ(point.X, point.Y, point.Z);
 			XYZ puntoRedondeado = RedondearCoordenadas(puntoOriginal);
 
-			// Crear una nueva geometría `Point` con coordenadas ajustadas
-			point = new NetTopologySuite.Geometries.Point(puntoRedondeado.X, puntoRedondeado.Y, 0); // Mantener Z = 0
-
 
 			// Obtener o crear la familia de puntos
 			FamilySymbol pointType = GetOrCreatePointFamily(doc);
@@ -376,7 +371,7 @@ namespace GISRevitPlugin
 				tx.Start();
 				try
 				{
-					XYZ location = new XYZ(point.X, point.Y, 0); // Mantener Z en 0
+					XYZ location = new XYZ(puntoRedondeado.X, puntoRedondeado.Y, 0); // Mantener Z en 0
 
 					// Activar la familia solo si es necesario
 					if (!pointType.IsActive)
@@ -388,7 +383,7 @@ namespace GISRevitPlugin
 					doc.Create.NewFamilyInstance(location, pointType, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
 					tx.Commit();
 
-					logger.Log($"✅ Punto insertado en ({point.X}, {point.Y}, 0)");
+					logger.Log($"✅ Punto insertado en ({location.X}, {location.Y}, 0)");
 				}
 				catch (Exception ex)
 				{
