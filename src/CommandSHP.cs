@@ -428,26 +428,26 @@ namespace GISRevitPlugin
 			//------
 			for (int i = 0; i < line.NumPoints - 1; i++)
 			{
-				XYZ startPointOriginal = new XYZ(line.GetPointN(i).X, line.GetPointN(i).Y, 0);
-				XYZ endPointOriginal = new XYZ(line.GetPointN(i + 1).X, line.GetPointN(i + 1).Y, 0);
+				XYZ startPoint = new XYZ(line.GetPointN(i).X, line.GetPointN(i).Y, 0);
+				XYZ endPoint = new XYZ(line.GetPointN(i + 1).X, line.GetPointN(i + 1).Y, 0);
 
 				// Redondear coordenadas
-				startPointOriginal = RedondearCoordenadas(startPointOriginal);
-				endPointOriginal = RedondearCoordenadas(endPointOriginal);
+				startPoint = RedondearCoordenadas(startPoint);
+				endPoint = RedondearCoordenadas(endPoint);
 
 				// Proyectar puntos en el plano
-				startPointOriginal = ProyectarPuntoEnPlano(startPointOriginal, sketchPlane);
-				endPointOriginal = ProyectarPuntoEnPlano(endPointOriginal, sketchPlane);
+				startPoint = ProyectarPuntoEnPlano(startPoint, sketchPlane);
+				endPoint = ProyectarPuntoEnPlano(endPoint, sketchPlane);
 
 				// 🔹 Verificar la longitud del segmento
-				double longitud = startPointOriginal.DistanceTo(endPointOriginal);
+				double longitud = startPoint.DistanceTo(endPoint);
 				logger.Log($"Crea Línea: Segmento de longitud {longitud}");
 
 				if (longitud > doc.Application.ShortCurveTolerance)
 				{
 
 					// 🔹 Primero, comprobar si es muy pequeña
-					if (startPointOriginal.IsAlmostEqualTo(endPointOriginal))
+					if (startPoint.IsAlmostEqualTo(endPoint))
 					{
 						logger.Log("Se ha omitido una línea por tener puntos demasiado cercanos.");
 						continue; // ⛔ Evita intentar crear una línea demasiado pequeña
@@ -455,7 +455,7 @@ namespace GISRevitPlugin
 
 					// 🔹 Si no es una línea demasiado pequeña, intentar crearla normalmente
 					logger.Log("Crea Línea: CreateBound");
-					Autodesk.Revit.DB.Line revitLine = Autodesk.Revit.DB.Line.CreateBound(startPointOriginal, endPointOriginal);
+					Autodesk.Revit.DB.Line revitLine = Autodesk.Revit.DB.Line.CreateBound(startPoint, endPoint);
 					// 🔹 Verificar que la línea está en el plano antes de dibujarla
 					if (!EstaEnElPlano(revitLine, sketchPlane))
 					{
